@@ -131,26 +131,32 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 
 		private void DoPanLeft(object sender, MultiChangedEventArgs e)
 		{
+			_pane.SendPanTiltZoom( "move=left" );
 		}
 		
 		private void DoPanRight(object sender, MultiChangedEventArgs e)
 		{
+			_pane.SendPanTiltZoom( "move=right" );
 		}	
 
 			private void DoPanUp(object sender, MultiChangedEventArgs e)
 		{
+			_pane.SendPanTiltZoom( "move=up" );
 		}		
 		
 		private void DoPanDown(object sender, MultiChangedEventArgs e)
 		{
+			_pane.SendPanTiltZoom( "move=down" );
 		}	
 
 		private void DoZoomIn(object sender, MultiChangedEventArgs e)
 		{
+			_pane.SendPanTiltZoom( "rzoom=1000" );
 		}		
 		
 		private void DoZoomOut(object sender, MultiChangedEventArgs e)
 		{
+			_pane.SendPanTiltZoom( "rzoom=-1000" );
 		}	
 
 		private void ToggleFullScreen(object sender, MultiChangedEventArgs e)

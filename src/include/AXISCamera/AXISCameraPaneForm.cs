@@ -360,6 +360,8 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             ((System.Windows.Forms.Control)(this.axMediaControl)).Size = new System.Drawing.Size(584, 616);
             ((System.Windows.Forms.Control)(this.axMediaControl)).TabIndex = 11;
             this.axMediaControl.OnNewImage += new System.EventHandler(this.axCamImage1_OnNewImage);
+            this.axMediaControl.OnConnectionBroken += new System.EventHandler(this.axCamImage1_OnConnectionBroken);
+            this.axMediaControl.OnConnectionFailed += new System.EventHandler(this.axCamImage1_OnConnectionFailed);
             // 
             // browserControl
             // 
@@ -582,6 +584,20 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
         public override bool IsFullScreen()
         {
             return this.axMediaControl.FullScreen;
+        }
+
+        /// <summary>
+        /// Sends a pan, tilt or zoom command to the current camera through its HTTP interface, without waiting.
+        /// </summary>
+        public void SendPanTiltZoom(string command)
+        {
+            if (axisIPAddress == string.Empty)
+                return;
+
+            System.Net.WebClient client = new System.Net.WebClient();
+            client.Credentials = new System.Net.NetworkCredential("root", "root");
+            client.DownloadDataCompleted += delegate { client.Dispose(); };
+            client.DownloadDataAsync(new Uri("http://" + axisIPAddress + "/axis-cgi/com/ptz.cgi?" + command));
         }
 
         private void edit_Form_ContentChanged(object sender, NavTextboxContentChangedArgs e)
