@@ -34,15 +34,9 @@ namespace Torrimex.Navsuite.Common
     public static class AppSettingsHelper
     {
         /// <summary>Free bytes on the media server below which recording stops.</summary>
-        public static long LowDiskSpace
-        {
-            get { return long.Parse(Setting("LowDiskSpace", "0")); }
-        }
+        public static long LowDiskSpace { get; set; } = long.Parse(Setting("LowDiskSpace", "0"));
 
-        public static int AxisCameraSafetyTimeout
-        {
-            get { return int.Parse(Setting("AxisCameraSafetyTimeout", "5000")); }
-        }
+        public static int AxisCameraSafetyTimeout { get; set; } = int.Parse(Setting("AxisCameraSafetyTimeout", "5000"));
 
         internal static string Setting(string name, string fallback)
         {
@@ -359,15 +353,13 @@ namespace Torrimex.Navsuite.Applications.Entertainment
 
         public EditLibraryController(object owner)
         {
+            this.MediaServer = Navsuite.Common.AppSettingsHelper.Setting("MediaServer", string.Empty);
         }
 
         /// <summary>Raised when the media server's library moves; the setting does not move here.</summary>
         public event MediaLocationChangedDelegate MediaLocationChanged;
 
-        public string MediaServer
-        {
-            get { return Navsuite.Common.AppSettingsHelper.Setting("MediaServer", string.Empty); }
-        }
+        public string MediaServer { get; set; }
 
         public bool VideoExistsInLibrary(string title)
         {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.Configuration;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -13,6 +11,9 @@ using System.Threading;
 using System.Windows.Forms;
 using Torrimex.Navsuite.Applications.AXISCamera;
 using Torrimex.Navsuite.Applications.Common;
+using Torrimex.Navsuite.Common;
+using Torrimex.Navsuite.Common.UI;
+using Torrimex.Navsuite.DeviceManagement.Common;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -24,10 +25,15 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
     {
         public readonly Form Window = new Form { ClientSize = new Size(640, 520) };
         public readonly AXISCameraPaneForm Pane;
+        private static readonly AxisCamera[] Cameras = AxisCameraManager.Instance.AxisCameras;
 
-        public Host()
+        /// <summary>Opens the pane on the configured cameras, with enough disk space.</summary>
+        public Host(int safetyTimeout = 5000)
         {
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            SetCameras(Cameras);
+            AppSettingsHelper.LowDiskSpace = 0;
+            AppSettingsHelper.AxisCameraSafetyTimeout = safetyTimeout;
             this.Pane = (AXISCameraPaneForm)new AXISCameraApplication().DeliverPane(new ChangePaneContentsEventArgs());
             this.Pane.Dock = DockStyle.Fill;
             this.Window.Controls.Add(this.Pane);
@@ -45,10 +51,54 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
             get { return string.Join("\n", All(this.Pane).Where(c => c.Visible).Select(c => c.Text)); }
         }
 
+        public NavTextBoxGrid2Dialog Dialog
+        {
+            get { return this.Pane.SelectCameraDialog; }
+        }
+
+        public ListView Grid
+        {
+            get { return All(this.Dialog).OfType<ListView>().Single(); }
+        }
+
+        public static void Press(SoftKeyMenu menu, string panel, string key)
+        {
+            menu.GetButton(panel, key).PerformClick();
+            Application.DoEvents();
+        }
+
         public void Press(string panel, string key)
         {
-            this.Pane.ApplicationMenu.GetButton(panel, key).PerformClick();
-            Application.DoEvents();
+            Press(this.Pane.ApplicationMenu, panel, key);
+        }
+
+        /// <summary>Types the text into the text box and confirms it with Enter, as a user does.</summary>
+        public static void Enter(Control form, string text)
+        {
+            TextBox textBox = All(form).OfType<TextBox>().Single();
+            textBox.Text = text;
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(textBox, new object[] { new KeyEventArgs(Keys.Enter) });
+        }
+
+        /// <summary>Presses Record, gives the name and presses OK.</summary>
+        public void Record(string name)
+        {
+            this.Press("MainPanel", "btnRecord");
+            NavTextboxEditDialog edit = Application.OpenForms.OfType<NavTextboxEditDialog>().Single();
+            All(edit).OfType<TextBox>().Single().Text = name;
+            Press(edit.DialogMenu, "MainPanel", "btnOK");
+        }
+
+        public static void SetCameras(params AxisCamera[] cameras)
+        {
+            foreach (AxisCamera camera in AxisCameraManager.Instance.AxisCameras)
+            {
+                AxisCameraManager.Instance.Remove(camera.CameraName);
+            }
+            foreach (AxisCamera camera in cameras)
+            {
+                AxisCameraManager.Instance.Add(camera);
+            }
         }
 
         public static IEnumerable<Control> All(Control parent)
@@ -74,15 +124,9 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
             Assert.True(done(), "timed out");
         }
 
-        public static void SetSetting(string name, string value)
-        {
-            NameValueCollection settings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(settings, false);
-            settings[name] = value;
-        }
-
         public void Dispose()
         {
+            this.Pane.DeactivatePane();
             this.Window.Dispose();
         }
     }
