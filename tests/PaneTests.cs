@@ -43,6 +43,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
             {
                 Host.PumpUntil(() => host.MediaControl.Visible);
                 Assert.Equal("http://127.0.0.1:18080/axis-cgi/jpg/image.cgi?camera=1", host.MediaControl.MediaURL);
+                Assert.Equal("tests-password", host.MediaControl.MediaPassword);
                 Assert.Contains("/pwdroot/pwdRoot.shtml", camera.Requests);
                 Assert.Contains("/axis-cgi/jpg/image.cgi?camera=1", camera.Requests);
             }
@@ -116,7 +117,14 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
                 host.Press("MainPanel", "btnRecord");
                 Assert.Equal("Record", host.Pane.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text);
                 Assert.True(new EditLibraryController(null).VideoExistsInLibrary(name));
+                host.Record(name + "-hidden");
+                host.Pane.Visible = false;
+                Assert.Equal("Record", host.Pane.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text);
+                Assert.True(new EditLibraryController(null).VideoExistsInLibrary(name + "-hidden"));
+                host.Pane.Visible = true;
+                host.Record(name + "-closed");
             }
+            Assert.True(new EditLibraryController(null).VideoExistsInLibrary(name + "-closed"));
         }
 
         [Fact]
@@ -131,6 +139,10 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
                 Assert.Equal("Record", host.Pane.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text);
                 Assert.Contains("There is already a video in the library named " + name, host.Shown);
                 Assert.False(File.Exists(Path.Combine(Share, ".asf")) || File.Exists(Path.Combine(Share, name + ".asf")));
+                Directory.CreateDirectory(Path.Combine(Share, name + "-taken.asf"));
+                host.Record(name + "-taken");
+                Assert.Equal("Record", host.Pane.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text);
+                Assert.Contains("Error", host.Shown);
             }
         }
 
@@ -151,6 +163,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
                 AppSettingsHelper.LowDiskSpace = long.MaxValue;
                 Host.PumpUntil(() => new EditLibraryController(null).VideoExistsInLibrary(name));
                 Assert.Contains("recording has stopped", host.Shown);
+                Assert.Equal("Record", host.Pane.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text);
             }
         }
 
@@ -231,10 +244,13 @@ namespace Torrimex.Navsuite.Applications.AXISCamera.Tests
             {
                 Host.PumpUntil(() => host.MediaControl.Visible);
                 AxisCameraManager.Instance.Remove("Bridge");
-                host.Pane.Visible = false;
-                host.Pane.Visible = true;
                 Host.PumpUntil(() => camera.Requests.Contains("/axis-cgi/jpg/image.cgi?camera=2"));
                 Host.SetCameras();
+                DateTime settled = DateTime.Now.AddMilliseconds(300), later = settled.AddSeconds(2);
+                Host.PumpUntil(() => DateTime.Now > settled);
+                int requests = camera.Requests.Count;
+                Host.PumpUntil(() => DateTime.Now > later);
+                Assert.Equal(requests, camera.Requests.Count);
                 Assert.False(host.Pane.Available);
                 Assert.Contains("No cameras available", host.Shown);
                 AxisCameraManager.Instance.Add(new AxisCamera { CameraName = "Mast", SerialNumber = "SN3", CameraModel = "M", CameraURL = "http://127.0.0.1:18080/axis-cgi/jpg/image.cgi?camera=3" });

@@ -44,6 +44,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
         private cEXWB browserControl;
         string axisCamera = String.Empty;
         String axisIPAddress = String.Empty;
+        string axisPassword = System.Configuration.ConfigurationManager.AppSettings["AxisCameraPassword"];
 
 
         public AXISCameraPaneForm()
@@ -163,6 +164,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
                     if (_recording)
                     {
                         this.axMediaControl.StopRecord();
+                        _editLibrary.AddNewVideoToLibrary(_recordVideoTitle, @"\\" + _editLibrary.MediaServer + @"\Video\" + _recordVideoTitle + ".asf");
                     }
 
                     this.axMediaControl.Stop();
@@ -307,6 +309,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
                 {
                     _recording = false;
                     this.axMediaControl.StopRecordMedia();
+                    this.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text = LT.Get("Record");
                     _editLibrary.AddNewVideoToLibrary(_recordVideoTitle, @"\\" + _editLibrary.MediaServer + @"\Video\" + _recordVideoTitle + ".asf");
                     ShowMessageReturn(LT.Get("_recordingStoppedMessage"), LT.Get("Information"));
                 }
@@ -474,7 +477,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 
                     this.axMediaControl.MediaURL = axisCamera;
                     this.axMediaControl.MediaUsername = "root";
-                    this.axMediaControl.MediaPassword = "root";
+                    this.axMediaControl.MediaPassword = axisPassword;
                     this.axMediaControl.Play();
                 }
             }
@@ -496,6 +499,8 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
                 {
                     this.axMediaControl.StopRecord();
                     this._recording = false;
+                    this.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text = LT.Get("Record");
+                    _editLibrary.AddNewVideoToLibrary(_recordVideoTitle, @"\\" + _editLibrary.MediaServer + @"\Video\" + _recordVideoTitle + ".asf");
                 }
 
                 this.axMediaControl.Stop();
@@ -518,7 +523,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
         {
             e.handled = true;
             e.username = "root";
-            e.password = "root";
+            e.password = axisPassword;
         }
 
         /// <summary>
@@ -531,10 +536,10 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
                 IHTMLElement element = (IHTMLElement)browserControl.GetElementsByTagName(false, "input").item("pwd", 0);
                 if (element != null) // password required as have just changed password
                 {
-                    element.setAttribute("value", "root", 0);
+                    element.setAttribute("value", axisPassword, 0);
 
                     element = (IHTMLElement)browserControl.GetElementsByTagName(false, "input").item("pwd_confirm", 0);
-                    element.setAttribute("value", "root", 0);
+                    element.setAttribute("value", axisPassword, 0);
                     browserControl.InvokeScript("saveData", null);
                     ConnectCamera();
                     _receiving = true;
@@ -595,7 +600,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
                 return;
 
             System.Net.WebClient client = new System.Net.WebClient();
-            client.Credentials = new System.Net.NetworkCredential("root", "root");
+            client.Credentials = new System.Net.NetworkCredential("root", axisPassword);
             client.DownloadDataCompleted += delegate { client.Dispose(); };
             client.DownloadDataAsync(new Uri("http://" + axisIPAddress + "/axis-cgi/com/ptz.cgi?" + command));
         }
@@ -617,7 +622,16 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 
                     _recording = true;
 
-                    this.axMediaControl.StartRecordMedia(@"\\" + _editLibrary.MediaServer + @"\Video\" + e.NewContent + ".asf", 16, "");
+                    try
+                    {
+                        this.axMediaControl.StartRecordMedia(@"\\" + _editLibrary.MediaServer + @"\Video\" + e.NewContent + ".asf", 16, "");
+                    }
+                    catch (Exception ex)
+                    {
+                        _recording = false;
+                        this.ApplicationMenu.GetButton("MainPanel", "btnRecord").Text = LT.Get("Record");
+                        ShowMessageReturn(ex.Message, LT.Get("Error"));
+                    }
                 }
             }
 
@@ -653,6 +667,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 			// are there any cameras left?
 			if (cameras.Length == 0)
 			{
+				this.DisconnectCamera();
 				// no more cameras available
 				axisCamera = String.Empty;
 				axisIPAddress = String.Empty;
@@ -680,8 +695,10 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 					// current camera was removed, default to one that is left
 					foreach (AxisCamera camera in cameras)
 					{
+						this.DisconnectCamera();
 						this.axisCamera = camera.CameraURL;
 						this.axisIPAddress = this.GetIPAddress(this.axisCamera);
+						this.SetCameraPassword();
                         return;
 					}
 				}
@@ -746,8 +763,9 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
                     _editLibrary.AddNewVideoToLibrary(_recordVideoTitle, @"\\" + _editLibrary.MediaServer + @"\Video\" + _recordVideoTitle + ".asf");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                this.ShowMessageReturn(ex.Message, LT.Get("Error"));
             }
         }
 
