@@ -329,60 +329,60 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             this.browserControl = new cEXWB();
             this.lblNoConnection = new System.Windows.Forms.Label();
             this.tmrRefresh = new System.Windows.Forms.Timer(this.components);
-            ((System.Windows.Forms.Control)(this.pnlPane)).SuspendLayout();
+            this.pnlPane.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.axMediaControl)).BeginInit();
-            base.SuspendLayout();
+            this.SuspendLayout();
             // 
             // pnlPane
             // 
-            ((System.Windows.Forms.Control)(this.pnlPane)).BackColor = System.Drawing.Color.Black;
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.Add(this.lblNoConnection);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.Add(this.axMediaControl);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.Add(this.browserControl);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Size = new System.Drawing.Size(592, 624);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Resize += new System.EventHandler(this.pnlPane_Resize);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.browserControl, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.pnlBorderRight, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.pnlBorderTop, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.pnlBorderBottom, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.pnlBorderLeft, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.axMediaControl, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.lblNoConnection, 0);
-            ((System.Windows.Forms.Control)(this.pnlPane)).Controls.SetChildIndex(this.pnlMenus, 0);
-            ((System.Windows.Forms.Control)(this.pnlMenus)).Location = new System.Drawing.Point(56, 8);
-            ((System.Windows.Forms.Control)(this.pnlBorderLeft)).Size = new System.Drawing.Size(4, 616);
-            ((System.Windows.Forms.Control)(this.pnlBorderRight)).Location = new System.Drawing.Point(588, 0);
-            ((System.Windows.Forms.Control)(this.pnlBorderRight)).Size = new System.Drawing.Size(4, 624);
-            ((System.Windows.Forms.Control)(this.pnlBorderTop)).Size = new System.Drawing.Size(588, 4);
-            ((System.Windows.Forms.Control)(this.pnlBorderBottom)).Location = new System.Drawing.Point(0, 620);
-            ((System.Windows.Forms.Control)(this.pnlBorderBottom)).Size = new System.Drawing.Size(588, 4);
-            ((System.Windows.Forms.AxHost)(this.axMediaControl)).Enabled = true;
-            ((System.Windows.Forms.Control)(this.axMediaControl)).Location = new System.Drawing.Point(4, 4);
-            ((System.Windows.Forms.Control)(this.axMediaControl)).Name = "axMediaControl";
-            ((System.Windows.Forms.AxHost)(this.axMediaControl)).OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("axMediaControl.OcxState")));
-            ((System.Windows.Forms.Control)(this.axMediaControl)).Size = new System.Drawing.Size(584, 616);
-            ((System.Windows.Forms.Control)(this.axMediaControl)).TabIndex = 11;
+            this.pnlPane.BackColor = System.Drawing.Color.Black;
+            this.pnlPane.Controls.Add(this.lblNoConnection);
+            this.pnlPane.Controls.Add(this.axMediaControl);
+            this.pnlPane.Controls.Add(this.browserControl);
+            this.pnlPane.Size = new System.Drawing.Size(592, 624);
+            this.pnlPane.Resize += new System.EventHandler(this.pnlPane_Resize);
+            this.pnlPane.Controls.SetChildIndex(this.browserControl, 0);
+            this.pnlPane.Controls.SetChildIndex(this.pnlBorderRight, 0);
+            this.pnlPane.Controls.SetChildIndex(this.pnlBorderTop, 0);
+            this.pnlPane.Controls.SetChildIndex(this.pnlBorderBottom, 0);
+            this.pnlPane.Controls.SetChildIndex(this.pnlBorderLeft, 0);
+            this.pnlPane.Controls.SetChildIndex(this.axMediaControl, 0);
+            this.pnlPane.Controls.SetChildIndex(this.lblNoConnection, 0);
+            this.pnlPane.Controls.SetChildIndex(this.pnlMenus, 0);
+            this.pnlMenus.Location = new System.Drawing.Point(56, 8);
+            this.pnlBorderLeft.Size = new System.Drawing.Size(4, 616);
+            this.pnlBorderRight.Location = new System.Drawing.Point(588, 0);
+            this.pnlBorderRight.Size = new System.Drawing.Size(4, 624);
+            this.pnlBorderTop.Size = new System.Drawing.Size(588, 4);
+            this.pnlBorderBottom.Location = new System.Drawing.Point(0, 620);
+            this.pnlBorderBottom.Size = new System.Drawing.Size(588, 4);
+            this.axMediaControl.Enabled = true;
+            this.axMediaControl.Location = new System.Drawing.Point(4, 4);
+            this.axMediaControl.Name = "axMediaControl";
+            this.axMediaControl.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("axMediaControl.OcxState")));
+            this.axMediaControl.Size = new System.Drawing.Size(584, 616);
+            this.axMediaControl.TabIndex = 11;
             this.axMediaControl.OnNewImage += new System.EventHandler(this.axCamImage1_OnNewImage);
             this.axMediaControl.OnConnectionBroken += new System.EventHandler(this.axCamImage1_OnConnectionBroken);
             this.axMediaControl.OnConnectionFailed += new System.EventHandler(this.axCamImage1_OnConnectionFailed);
             // 
             // browserControl
             // 
-            ((System.Windows.Forms.Control)(this.browserControl)).Dock = System.Windows.Forms.DockStyle.Fill;
-            ((System.Windows.Forms.Control)(this.browserControl)).Location = new System.Drawing.Point(0, 0);
+            this.browserControl.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.browserControl.Location = new System.Drawing.Point(0, 0);
             this.browserControl.LocationUrl = "about:blank";
-            ((System.Windows.Forms.Control)(this.browserControl)).Name = "browserControl";
+            this.browserControl.Name = "browserControl";
             this.browserControl.OffLine = false;
             this.browserControl.RegisterAsBrowser = false;
             this.browserControl.RegisterAsDropTarget = false;
             this.browserControl.RegisterForInternalDragDrop = true;
             this.browserControl.SendSourceOnDocumentCompleteWBEx = false;
             this.browserControl.Silent = false;
-            ((System.Windows.Forms.Control)(this.browserControl)).Size = new System.Drawing.Size(592, 624);
-            ((System.Windows.Forms.Control)(this.browserControl)).TabIndex = 3;
-            ((System.Windows.Forms.Control)(this.browserControl)).Text = "cEXWB1";
+            this.browserControl.Size = new System.Drawing.Size(592, 624);
+            this.browserControl.TabIndex = 3;
+            this.browserControl.Text = "cEXWB1";
             this.browserControl.TextSize = Torrimex.Navsuite.Common.UI.BrowserWrapper.TextSizeWB.Medium;
-            ((System.Windows.Forms.Control)(this.browserControl)).Visible = false;
+            this.browserControl.Visible = false;
             this.browserControl.WBDOCDOWNLOADCTLFLAG = 112;
             this.browserControl.WBDOCHOSTUIDBLCLK = Torrimex.Navsuite.Common.UI.BrowserWrapper.DOCHOSTUIDBLCLK.DOCHOSTUIDBLCLK_DEFAULT;
             this.browserControl.WBDOCHOSTUIFLAG = 262276;
@@ -407,12 +407,12 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             // 
             // AXISCameraPaneForm
             // 
-            base.Name = "AXISCameraPaneForm";
+            this.Name = "AXISCameraPaneForm";
             this._HelpProvider.SetShowHelp(this, false);
             this.Load += new System.EventHandler(this.AXISCameraPaneForm_Load);
-            ((System.Windows.Forms.Control)(this.pnlPane)).ResumeLayout(false);
+            this.pnlPane.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.axMediaControl)).EndInit();
-            base.ResumeLayout(false);
+            this.ResumeLayout(false);
         }
 
         private void pnlPane_Resize(object sender, System.EventArgs e)
