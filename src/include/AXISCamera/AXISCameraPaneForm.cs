@@ -54,7 +54,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             _editLibrary.MediaLocationChanged += new MediaLocationChangedDelegate(_editLibrary_MediaLocationChanged);
             _videoDataSet = DataCache.Instance.GetDataSet(typeof(NetworkVideo), true) as NetworkVideo;
 
-            axMediaControl.OnClick += new AxAXISMEDIACONTROLLib._IAxisMediaControlEvents_OnClickEventHandler(this.axCamImage1_OnClick);
+            axMediaControl.OnClick += new AxAXISMEDIACONTROLLib._IAxisMediaControlEvents_OnClickEventHandler(this.axMediaControl_OnClick);
             axMediaControl.OnMouseDown += new AxAXISMEDIACONTROLLib._IAxisMediaControlEvents_OnMouseDownEventHandler(axMediaControl_OnMouseDown);
 
 			// initialise the axis camera
@@ -118,7 +118,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             this.ControlClicked = true;
         }
 
-        private void axCamImage1_OnClick(object sender, AxAXISMEDIACONTROLLib._IAxisMediaControlEvents_OnClickEvent e)
+        private void axMediaControl_OnClick(object sender, AxAXISMEDIACONTROLLib._IAxisMediaControlEvents_OnClickEvent e)
         {
             if (axMediaControl.FullScreen)
             {
@@ -129,17 +129,17 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 			    AxisCameraControlClicked(this.axMediaControl, EventArgs.Empty);
         }
 
-		void axCamImage1_OnConnectionBroken(object sender, EventArgs e)
+		void axMediaControl_OnConnectionBroken(object sender, EventArgs e)
 		{
 			this.ShowNoConnection();
 		}
 
-		void axCamImage1_OnConnectionFailed(object sender, EventArgs e)
+		void axMediaControl_OnConnectionFailed(object sender, EventArgs e)
 		{
 			this.ShowNoConnection();
 		}
 
-        private void axCamImage1_OnNewImage(object sender, EventArgs e)
+        private void axMediaControl_OnNewImage(object sender, EventArgs e)
         {
 			this.HideNoConnection();
 
@@ -362,9 +362,9 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             this.axMediaControl.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("axMediaControl.OcxState")));
             this.axMediaControl.Size = new System.Drawing.Size(584, 616);
             this.axMediaControl.TabIndex = 11;
-            this.axMediaControl.OnNewImage += new System.EventHandler(this.axCamImage1_OnNewImage);
-            this.axMediaControl.OnConnectionBroken += new System.EventHandler(this.axCamImage1_OnConnectionBroken);
-            this.axMediaControl.OnConnectionFailed += new System.EventHandler(this.axCamImage1_OnConnectionFailed);
+            this.axMediaControl.OnNewImage += new System.EventHandler(this.axMediaControl_OnNewImage);
+            this.axMediaControl.OnConnectionBroken += new System.EventHandler(this.axMediaControl_OnConnectionBroken);
+            this.axMediaControl.OnConnectionFailed += new System.EventHandler(this.axMediaControl_OnConnectionFailed);
             // 
             // browserControl
             // 
@@ -387,7 +387,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
             this.browserControl.WBDOCHOSTUIDBLCLK = Torrimex.Navsuite.Common.UI.BrowserWrapper.DOCHOSTUIDBLCLK.DOCHOSTUIDBLCLK_DEFAULT;
             this.browserControl.WBDOCHOSTUIFLAG = 262276;
             this.browserControl.WBAuthenticate += new Torrimex.Navsuite.Common.UI.BrowserWrapper.AuthenticateEventHandler(this.browserControl_WBAuthenticate);
-            this.browserControl.DocumentComplete += new Torrimex.Navsuite.Common.UI.BrowserWrapper.DocumentCompleteEventHandler(this.webBrowser_DocumentCompleted);
+            this.browserControl.DocumentComplete += new Torrimex.Navsuite.Common.UI.BrowserWrapper.DocumentCompleteEventHandler(this.browserControl_DocumentComplete);
             // 
             // lblNoConnection
             // 
@@ -529,7 +529,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
         /// <summary>
         /// Occurs when the associated WebBrowser has finished loading the document.
         /// </summary>
-        private void webBrowser_DocumentCompleted(object sender, DocumentCompleteEventArgs e)
+        private void browserControl_DocumentComplete(object sender, DocumentCompleteEventArgs e)
         {
             if (e.url != "about:blank")
             {
