@@ -70,7 +70,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 			aDelegates.Add( new MultiChangedEventHandler( GoToPanTiltZoomPanel ) );
 			aDelegates.Add( new MultiChangedEventHandler( GoToMainPanel ) );
 			aDelegates.Add( new MultiChangedEventHandler( ToggleFullScreen ) );
-			aDelegates.Add( new MultiChangedEventHandler( RecordImage ) );
+			aDelegates.Add( new MultiChangedEventHandler( RecordVideo ) );
 			aDelegates.Add( new MultiChangedEventHandler( SelectCamera ) );
 			aDelegates.Add( new MultiChangedEventHandler( DoPanLeft ) );
 			aDelegates.Add( new MultiChangedEventHandler( DoPanRight ) );
@@ -164,7 +164,7 @@ namespace Torrimex.Navsuite.Applications.AXISCamera
 			_pane.ToggleFullScreen();
 		}			
 		
-		private void RecordImage(object sender, MultiChangedEventArgs e)
+		private void RecordVideo(object sender, MultiChangedEventArgs e)
 		{
 			_pane.DoRecord();
 		}						
